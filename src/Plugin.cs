@@ -12,7 +12,7 @@ namespace AeroltZhCN
     // config/AeroltZhCN/translations.tsv; if it does not exist, a commented
     // template is written there. Translation order: exact match -> pattern
     // handlers -> regex rules -> untouched.
-    [BepInPlugin("com.local.aerolt.zhcn", "Aerolt 中文本地化", "1.0.0")]
+    [BepInPlugin(Guid, "Aerolt 中文本地化", "1.0.0")]
     [BepInDependency("com.Lodington.Aerolt")]
     public class Plugin : BaseUnityPlugin
     {
