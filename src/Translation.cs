@@ -273,14 +273,14 @@ namespace AeroltZhCN
                 Match m = SavedLoadout.Match(s);
                 // The loadout name and count pass through unchanged.
                 return m.Success
-                    ? "<color=cyan>已保存配装" + "“" + m.Groups[1].Value + "”（" + m.Groups[2].Value + " 件物品）。</color>"
+                    ? "<color=cyan>已保存配装“" + m.Groups[1].Value + "”（" + m.Groups[2].Value + " 件物品）。</color>"
                     : null;
             });
 
             Handlers.Add(delegate (string s)
             {
                 Match m = LoadedLoadout.Match(s);
-                return m.Success ? "<color=cyan>已载入配装" + "“" + m.Groups[1].Value + "”。</color>" : null;
+                return m.Success ? "<color=cyan>已载入配装“" + m.Groups[1].Value + "”。</color>" : null;
             });
 
             Handlers.Add(delegate (string s)

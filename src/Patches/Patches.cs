@@ -102,9 +102,8 @@ namespace AeroltZhCN.Patches
                     return;
                 }
 
-                string original = value;
-                string translated = Translation.Translate(original);
-                if (!string.Equals(translated, original, System.StringComparison.Ordinal))
+                string translated = Translation.Translate(value);
+                if (!string.Equals(translated, value, System.StringComparison.Ordinal))
                 {
                     value = translated;
                 }
@@ -112,7 +111,7 @@ namespace AeroltZhCN.Patches
                 {
                     // Called only when nothing matched, so each logged string is a candidate for a
                     // new TSV entry.
-                    Translation.LogUnmatched(original);
+                    Translation.LogUnmatched(value);
                 }
                 // Checked against the translated value, so the font switches only when Chinese
                 // will actually be shown.
